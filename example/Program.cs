@@ -42,7 +42,7 @@ namespace CenterLineHost
                 {
                     Draw(application, layout, new Queue<string>(text.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)));
                 }
-                catch (Exception e) when (e is FormatException || e is InvalidOperationException)
+                catch (FormatException)
                 {
                     Console.WriteLine(Usage);
                 }
@@ -88,7 +88,7 @@ namespace CenterLineHost
         /// </summary>
         private static Shape ReadShape(Queue<string> words, Layout layout, out Point2d pickPoint)
         {
-            string kind = words.Dequeue();
+            string kind = ReadWord(words);
             Shape shape;
             if (kind == "line")
             {
@@ -96,7 +96,7 @@ namespace CenterLineHost
             }
             else if (kind == "circle")
             {
-                shape = new CircleShape(ReadPoint(words), ReadNumber(words.Dequeue()));
+                shape = new CircleShape(ReadPoint(words), ReadNumber(ReadWord(words)));
             }
             else
             {
@@ -112,7 +112,16 @@ namespace CenterLineHost
 
         private static Point2d ReadPoint(Queue<string> words)
         {
-            return new Point2d(ReadNumber(words.Dequeue()), ReadNumber(words.Dequeue()));
+            return new Point2d(ReadNumber(ReadWord(words)), ReadNumber(ReadWord(words)));
+        }
+
+        private static string ReadWord(Queue<string> words)
+        {
+            if (words.Count == 0)
+            {
+                throw new FormatException();
+            }
+            return words.Dequeue();
         }
 
         private static double ReadNumber(string word)
