@@ -112,6 +112,8 @@ namespace RCAddInCenterLineCS
         {
             CommandManager.RemoveCommand(this.CenterLineCommandName);
             CommandManager.RemoveMacroCommand (MacroCommand);
+
+            System.AppDomain.CurrentDomain.AssemblyResolve -= ResolveAssembly;
         }
 
         /// <summary>
