@@ -374,11 +374,8 @@ namespace RCAddInCenterLineCS
                     angleMin = GetReverseAngle (angleMin);
                     angleOK = (angleMax - angleMin) / 2.0 + angleMin;
                 }
-                double k = Math.Tan(angleOK);
-                double b = pointIntersect.Y - k * pointIntersect.X;
-                
-                pStart = Geometry.CreatePoint(0, b);
-                pEnd = Geometry.CreatePoint(1, k + b);
+                pStart = pointIntersect;
+                pEnd = Geometry.CreatePoint(pointIntersect.X + Math.Cos(angleOK), pointIntersect.Y + Math.Sin(angleOK));
             }
 
             if (!Geometry.IsPointEquals(pStart, pEnd))

@@ -87,6 +87,9 @@ namespace RCAddInCenterLineCS.Tests
             // Acute: the lines at atan(1/2) and atan(2) have the bisector y = x.
             AssertLine(this.Draw(Line(0, 0, 2, 1), P(2, 1), Line(0, 0, 1, 2), P(1, 2), P(2, 0), P(0, 4)), 1, 1, 2, 2);
 
+            // Acute, crossing off the origin with a vertical bisector x = 5.
+            AssertLine(this.Draw(Line(5, 0, 6, 2), P(6, 2), Line(5, 0, 4, 2), P(4, 2), P(5, 1), P(5, 3)), 5, 1, 5, 3);
+
             // Obtuse: the lines at atan(1/2) and 180 - atan(1/2) have the acute bisector y = 0.
             AssertLine(this.Draw(Line(0, 0, 2, 1), P(2, 1), Line(0, 0, -2, 1), P(-2, 1), P(1, 1), P(3, -1)), 1, 0, 3, 0);
 
