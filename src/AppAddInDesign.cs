@@ -328,7 +328,7 @@ namespace RCAddInCenterLineCS
 
             if (IsParallelLine (line1, line2))
             {
-                if (Math.Sqrt(Math.Pow(x1 - x3, 2) + Math.Pow(y1 - y3, 2)) > Math.Sqrt(Math.Pow(x1 - x4, 2) + Math.Pow(y1 - y4, 2)))
+                if (line1.IsOpposite(line2))
                 {
                     x4 = line2.StartPoint.X;
                     y4 = line2.StartPoint.Y;

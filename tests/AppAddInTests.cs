@@ -79,6 +79,9 @@ namespace RCAddInCenterLineCS.Tests
         public void ParallelLinesOfOppositeDirection()
         {
             AssertLine(this.Draw(Line(0, 0, 10, 0), P(5, 0), Line(10, 4, 0, 4), P(5, 4), P(1, 2), P(9, 2)), 1, 2, 9, 2);
+
+            // Of equal length, half overlapping.
+            AssertLine(this.Draw(Line(0, 0, 10, 0), P(5, 0), Line(5, 4, -5, 4), P(0, 4), P(1, 2), P(9, 2)), 1, 2, 9, 2);
         }
 
         [Fact]
