@@ -387,8 +387,7 @@ namespace RCAddInCenterLineCS
 
         private double GetAngle (ObleTia.ObleTiaCAD.Geometry.Point2d point1, ObleTia.ObleTiaCAD.Geometry.Point2d point2)
         {
-            double k = (point2.X - point1.X);
-            double angle = Math.Atan2(point2.Y - point1.Y, k);
+            double angle = Math.Atan2(point2.Y - point1.Y, point2.X - point1.X);
             if (angle < 0)
             { 
                 angle += Math.PI;
