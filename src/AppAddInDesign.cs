@@ -304,10 +304,10 @@ namespace RCAddInCenterLineCS
             AP.X = P.X - A.X;
             AP.Y = P.Y - A.Y;
 
-            double angle1 = (AB.X * AP.X + AB.Y * AP.Y) / (AB.X * AB.X + AB.Y * AB.Y);
+            double ratio = (AB.X * AP.X + AB.Y * AP.Y) / (AB.X * AB.X + AB.Y * AB.Y);
             ObleTia.ObleTiaCAD.Geometry.Point2d pointc = Geometry.CreatePoint(0.0, 0.0);
-            pointc.X = A.X + angle1 * AB.X;
-            pointc.Y = A.Y + angle1 * AB.Y;
+            pointc.X = A.X + ratio * AB.X;
+            pointc.Y = A.Y + ratio * AB.Y;
             return pointc;
         }
 
