@@ -353,11 +353,11 @@ namespace RCAddInCenterLineCS
                 ObleTia.ObleTiaCAD.Geometry.Point2d start2 = Geometry.CreatePoint(line2.StartPoint.X, line2.StartPoint.Y);
                 ObleTia.ObleTiaCAD.Geometry.Point2d end2 = Geometry.CreatePoint(line2.EndPoint.X, line2.EndPoint.Y);
 
-                double angleMin = GetAngle(start1, end1);
-                double angleMax = GetAngle(start2, end2);
-                double angleOK = (angleMax - angleMin) / 2.0 + angleMin;
+                double angle1 = GetAngle(start1, end1);
+                double angle2 = GetAngle(start2, end2);
+                double bisectorAngle = (angle2 - angle1) / 2.0 + angle1;
 
-                if (Math.Abs(Math.Abs(angleMax - angleMin) - (Math.PI / 2.0)) < 0.0000001)
+                if (Math.Abs(Math.Abs(angle2 - angle1) - (Math.PI / 2.0)) < 0.0000001)
                 {
                     ObleTia.ObleTiaCAD.Geometry.Point2d pickLinePoint1 = Geometry.CreatePoint(pickPoint1.X, pickPoint1.Y);
                     ObleTia.ObleTiaCAD.Geometry.Point2d pickLinePoint2 = Geometry.CreatePoint(pickPoint2.X, pickPoint2.Y);
@@ -367,15 +367,15 @@ namespace RCAddInCenterLineCS
                     double dirAngle = GetDirAngle(pointIntersect, pickLinePoint1);
 
                     double dirAngle2 = GetDirAngle(pointIntersect, pickLinePoint2);
-                    angleOK = (dirAngle2 - dirAngle) / 2.0 + dirAngle;
+                    bisectorAngle = (dirAngle2 - dirAngle) / 2.0 + dirAngle;
                 }
-                else if (Math.Abs(angleMax - angleMin) > (Math.PI / 2.0))
+                else if (Math.Abs(angle2 - angle1) > (Math.PI / 2.0))
                 {
-                    angleMin = GetReverseAngle (angleMin);
-                    angleOK = (angleMax - angleMin) / 2.0 + angleMin;
+                    angle1 = GetReverseAngle (angle1);
+                    bisectorAngle = (angle2 - angle1) / 2.0 + angle1;
                 }
                 pStart = pointIntersect;
-                pEnd = Geometry.CreatePoint(pointIntersect.X + Math.Cos(angleOK), pointIntersect.Y + Math.Sin(angleOK));
+                pEnd = Geometry.CreatePoint(pointIntersect.X + Math.Cos(bisectorAngle), pointIntersect.Y + Math.Sin(bisectorAngle));
             }
 
             if (!Geometry.IsPointEquals(pStart, pEnd))
