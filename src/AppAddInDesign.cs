@@ -90,9 +90,9 @@ namespace RCAddInCenterLineCS
 
             for (int i = 0; i < 2; i++)
             {
-                ShapeParameterItem shapeParameter1 = (ShapeParameterItem)shapeCommand.ParameterGroups.Add(ParameterItemType.Shape, i, Properties.Resources.ShapeParameterName + (i + 1)).CurrentItem;
-                shapeParameter1.ShapeTypeFilter = ShapeTypeFilters.CurveListShape;
-                shapeParameter1.Description = Properties.Resources.ShapeParameterDescription;
+                ShapeParameterItem shapeParameter = (ShapeParameterItem)shapeCommand.ParameterGroups.Add(ParameterItemType.Shape, i, Properties.Resources.ShapeParameterName + (i + 1)).CurrentItem;
+                shapeParameter.ShapeTypeFilter = ShapeTypeFilters.CurveListShape;
+                shapeParameter.Description = Properties.Resources.ShapeParameterDescription;
             }
             shapeCommand.ParameterGroups.Add(ParameterItemType.Point, 2, Properties.Resources.StartPointParameterName);
             shapeCommand.GetParameterItemByID(2).Description = Properties.Resources.StartPointParameterDescription;
