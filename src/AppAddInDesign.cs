@@ -451,34 +451,34 @@ namespace RCAddInCenterLineCS
             double y3 = line2.StartPoint.Y;
             double x4 = line2.EndPoint.X;
             double y4 = line2.EndPoint.Y;
-            double postK;
-            double postB;
-            double preK;
-            double preB;
+            double k1;
+            double b1;
+            double k2;
+            double b2;
 
             ObleTia.ObleTiaCAD.Geometry.Point2d pointIntersect = Geometry.CreatePoint(0.0, 0.0);
             if (x2 == x1)
             {
                 pointIntersect.X = x2;
-                preK = (y4 - y3) / (x4 - x3);
-                preB = y4 - preK * x4;
-                pointIntersect.Y = x2 * preK + preB;
+                k2 = (y4 - y3) / (x4 - x3);
+                b2 = y4 - k2 * x4;
+                pointIntersect.Y = x2 * k2 + b2;
                 return pointIntersect;
             }
 
-            postK = (y2 - y1) / (x2 - x1);
-            postB = y2 - postK * x2;
+            k1 = (y2 - y1) / (x2 - x1);
+            b1 = y2 - k1 * x2;
             if (x4 == x3)
             {
                 pointIntersect.X = x4;
-                pointIntersect.Y = x4 * postK + postB;
+                pointIntersect.Y = x4 * k1 + b1;
                 return pointIntersect;
             }
 
-            preK = (y4 - y3) / (x4 - x3);
-            preB = y4 - preK * x4;
-            pointIntersect.X = (preB - postB) / (postK - preK);
-            pointIntersect.Y = postK * pointIntersect.X + postB;
+            k2 = (y4 - y3) / (x4 - x3);
+            b2 = y4 - k2 * x4;
+            pointIntersect.X = (b2 - b1) / (k1 - k2);
+            pointIntersect.Y = k1 * pointIntersect.X + b1;
             return pointIntersect;
         }
 
